@@ -1,0 +1,19 @@
+Shader "Hidden/Color3Mask"
+{
+    CGINCLUDE
+    #include "Color3Grading.cginc"
+    sampler2D _MaskTex;
+    fixed4 frag(v2f_img i) : SV_Target { return Grade(i.uv, tex2D(_MaskTex, i.uv).r); }
+    ENDCG
+    SubShader
+    {
+        ZTest Always Cull Off ZWrite Off
+        Pass
+        {
+            CGPROGRAM
+            #pragma vertex vert_img
+            #pragma fragment frag
+            ENDCG
+        }
+    }
+}
