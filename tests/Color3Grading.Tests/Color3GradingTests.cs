@@ -93,6 +93,7 @@ public class Color3GradingTests
         Assert.Equal(1f, grading.BlendAmount);
         Assert.False(grading.IsBlending);
         Assert.Equal(1, calls);
+        Assert.Equal(new[] { "Blit camera -> screen Hidden/Color3Grading _LerpTex=cold all passes" }, Render(grading));
     }
 
     [Fact]

@@ -166,6 +166,9 @@ public class Color3Grading : MonoBehaviour
                 _blending = false;
                 BlendAmount = 1.0f;
 
+                // 遷移先LUTを確定
+                LutTexture = LutBlendTexture;
+
                 // 遷移完了通知
                 if (_onFinishBlend != null)
                 {
