@@ -158,8 +158,7 @@ public class Color3Grading : MonoBehaviour
         {
             _blendingTimeCountdown -= Time.deltaTime;
 
-            float t = (_blendingTime - _blendingTimeCountdown) / _blendingTime;
-            BlendAmount = Mathf.Lerp(0.0f, 1.0f, t);
+            BlendAmount = Mathf.Lerp(0.0f, 1.0f, (_blendingTime - _blendingTimeCountdown) / _blendingTime);
 
             if (_blendingTimeCountdown <= 0.0f)
             {
